@@ -7,12 +7,13 @@ namespace Updater
 {
     class UpdateManager
     {
+        public string ServerUrl = Environment.GetEnvironmentVariable("UPDATE_SERVER") ?? "https://updates.example/vlab/";
         public DirectoryInfo LocalPath = new DirectoryInfo(Environment.CurrentDirectory);
         public DirectoryInfo LocalTempPath = new DirectoryInfo(Environment.CurrentDirectory + "\\Temp");
 
         public bool CheckUpdate()
         {
-            var request = (HttpWebRequest)WebRequest.Create($"https://updates.example/vlab/version.txt");
+            var request = (HttpWebRequest)WebRequest.Create(ServerUrl + "version.txt");
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             string lastVersion;
             using (var response = (HttpWebResponse)request.GetResponse())
@@ -32,8 +33,8 @@ namespace Updater
             Directory.CreateDirectory(LocalTempPath.Name);
             using (var webClient = new WebClient())
             {
-                webClient.DownloadFile("https://updates.example/vlab/FileLauncher.zip", LocalTempPath + "\\FileLauncher.zip");
-                webClient.DownloadFile("https://updates.example/vlab/version.txt", LocalTempPath + "\\Version.txt");
+                webClient.DownloadFile(ServerUrl + "FileLauncher.zip", LocalTempPath + "\\FileLauncher.zip");
+                webClient.DownloadFile(ServerUrl + "version.txt", LocalTempPath + "\\Version.txt");
             }
 
             var fastZip = new FastZip();
