@@ -186,8 +186,6 @@ uint32_t GetZoneAngle(uint32_t handle, float *angle) { TRACKER(handle); *angle =
 uint32_t SetSpeedZones(uint32_t handle, const float *zones, int32_t total)
 {
 	TRACKER(handle);
-	if (total < 0)
-		total = 0;
 	if (total > MAX_SPEED_ZONES)
 		total = MAX_SPEED_ZONES;	/* keeps what fits */
 	memcpy(o->speedZones, zones, total * sizeof *zones);
