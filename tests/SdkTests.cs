@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using Fenrenex.SDK;
 using Xunit;
 
@@ -46,6 +47,14 @@ namespace Tests
 			tracker.Dispose();
 			Assert.NotEqual(0u, device.Handle);
 			device.Dispose();
+
+			// A tracker that is dropped without Dispose is finalized, which closes its device.
+			var thread = new Thread(() => own = new Tracker().Device);
+			thread.Start();
+			thread.Join();
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.Equal(0u, own.Handle);
 		}
 
 		[Fact]

@@ -95,6 +95,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void UpdaterStartsNoLauncherWhenACopyFails()
+		{
+			var output = new StringWriter();
+			Console.SetOut(output);
+			Console.SetIn(new StringReader(""));
+			File.WriteAllText("LabLauncher.exe", "old");
+			using (new FileStream("LabLauncher.exe", FileMode.Open, FileAccess.Read, FileShare.None))
+				typeof(UpdateManager).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+			Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+			Assert.Contains("Error: ", output.ToString());
+			Assert.DoesNotContain("StartLauncehr", output.ToString());
+		}
+
+		[Fact]
 		public void CheckUpdateComparesVersionsIgnoringCase()
 		{
 			File.WriteAllText("Version.txt", "1.1");

@@ -27,7 +27,7 @@ namespace Updater
             {
                 upd.CopyDirectory(upd.LocalTempPath, upd.LocalPath);
             }
-            catch { }
+            catch (Exception e) { Console.WriteLine("Error: " + e.Message); return; }
 
             Console.ReadLine();
             Process.Start(upd.LocalPath + $"\\LabLauncher.exe");

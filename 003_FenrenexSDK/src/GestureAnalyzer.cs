@@ -40,10 +40,10 @@ namespace Fenrenex.SDK
 		/// </summary>
 		static UInt32 key = 0;
 		/// <summary>
-		/// Maps each callback key to its analyzer, which keeps every registered analyzer reachable
-		/// from the static callbacks.
+		/// Maps each callback key to a weak reference to its analyzer, so the static callbacks find
+		/// it without keeping it alive; both keys are removed when the analyzer is closed.
 		/// </summary>
-		static Hashtable instances = new Hashtable();
+		static Hashtable instances = Hashtable.Synchronized(new Hashtable());
 		#endregion
 				
 		#region DLL imports
@@ -123,7 +123,7 @@ namespace Fenrenex.SDK
 		{
 			GestureAnalyzer modeChangeAnalyzer = null;
 			if (instances.ContainsKey(instanceKey))
-                modeChangeAnalyzer = (GestureAnalyzer)instances[instanceKey];
+                modeChangeAnalyzer = (GestureAnalyzer)((WeakReference)instances[instanceKey])?.Target;
 
 			if (modeChangeAnalyzer == null)
 			{
@@ -180,7 +180,7 @@ namespace Fenrenex.SDK
         {
 			GestureAnalyzer gestureAnalyzer = null;
 			if (instances.ContainsKey(instanceKey))
-                gestureAnalyzer = (GestureAnalyzer)instances[instanceKey];
+                gestureAnalyzer = (GestureAnalyzer)((WeakReference)instances[instanceKey])?.Target;
 
 			if (gestureAnalyzer == null)
 			{
@@ -210,6 +210,7 @@ namespace Fenrenex.SDK
         UInt32	    handle = 0;		
         Device		device = null;
 		bool		createdDevice = false;
+		UInt32		gestureKey = 0, trackKey = 0;
 
         public GestureAnalyzer(): this(null, 0)
 		{}
@@ -258,7 +259,8 @@ namespace Fenrenex.SDK
 				{
 					// The key is incremented before use, so the first key handed out is 1.
 					key++;
-					instances.Add(key, this);
+					gestureKey = key;
+					instances.Add(key, new WeakReference(this));
                     err = SetGestureCallback(gestureCallback, key);
                    
 					if (err != Error.Ok)
@@ -267,7 +269,8 @@ namespace Fenrenex.SDK
 						handle = 0;
 					}
 					key++;
-					instances.Add(key, this);
+					trackKey = key;
+					instances.Add(key, new WeakReference(this));
 					err = SetTrackerCallback(trackCallback, key);
                     
 					if (err != Error.Ok)
@@ -290,6 +293,8 @@ namespace Fenrenex.SDK
 				CloseGestureAnalyzer(handle);
 				handle = 0;
 			}
+			instances.Remove(gestureKey);
+			instances.Remove(trackKey);
 			if (createdDevice)
 			{
 				device.Dispose();
@@ -309,6 +314,8 @@ namespace Fenrenex.SDK
 					CloseGestureAnalyzer(handle);
 					handle = 0;					
 				}
+				instances.Remove(gestureKey);
+				instances.Remove(trackKey);
 				if (createdDevice)
 				{
 					device.Dispose();

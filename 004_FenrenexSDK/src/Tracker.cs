@@ -59,7 +59,7 @@ namespace Fenrenex.SDK
 		[DllImport("EMATracker_DLL.dll")]
 		static extern uint GetPollingPeriod(uint handle, ref uint speed);
 		[DllImport("EMATracker_DLL.dll")]
-		static extern uint GetSpeedZones(uint handle, ref float[] zones, ref int total);
+		static extern uint GetSpeedZones(uint handle, float[] zones, ref int total);
 		[DllImport("EMATracker_DLL.dll")]
 		static extern uint GetViewDistance(uint handle, ref float distance);
 		[DllImport("EMATracker_DLL.dll")]
@@ -125,6 +125,10 @@ namespace Fenrenex.SDK
 		/// Only a device this object made is disposed by it; a caller's device is left alone.
 		/// </summary>
 		bool createdDevice = false;
+		/// <summary>
+		/// This tracker's key in the static table, removed again when it is closed or finalized.
+		/// </summary>
+		uint instanceKey = 0;
 		static Vector3 zeroVector = new Vector3(0, 0, 0);
 
 		/// <summary>
@@ -155,11 +159,12 @@ namespace Fenrenex.SDK
 						// Each opened tracker gets a fresh key, so callbacks can find it in the
 						// static table.
 						key++;
-						instances.Add(key, this);
+						instanceKey = key;
+						instances.Add(key, new WeakReference(this));
 						Error rc = SetScrollCallback(callback, key);
 						if (rc != Error.Success) {
 							// If either callback cannot be registered the tracker is closed and
-							// Opened becomes false, but its key stays in the table.
+							// Opened becomes false; its key leaves the table on Dispose or finalize.
 							CloseTracker(handle);
 							handle = 0;
 						}
@@ -208,9 +213,10 @@ namespace Fenrenex.SDK
 		/// </summary>
 		private static uint key = 0;
 		/// <summary>
-		/// Maps callback keys to trackers; entries are added on open and never removed here.
+		/// Maps callback keys to weak references to trackers, so the table keeps no tracker alive;
+		/// entries are added on open and removed on close.
 		/// </summary>
-		private	static Hashtable instances = new Hashtable();
+		private	static Hashtable instances = Hashtable.Synchronized(new Hashtable());
 		/// <summary>
 		/// This delegate is called by the tracker whenever the
 		/// device as scrolled beyond the viewing radius.
@@ -220,7 +226,7 @@ namespace Fenrenex.SDK
 			Tracker instance = null;
 			// An unknown key is ignored and still returns zero to the native caller.
 			if (instances.ContainsKey(instanceKey)) {
-				instance = (Tracker) instances[instanceKey];
+				instance = (Tracker) ((WeakReference) instances[instanceKey])?.Target;
 			}
 			if (instance == null) {
 				return 0;
@@ -253,7 +259,7 @@ namespace Fenrenex.SDK
 			// Same lookup as the scroll path; an unknown key returns zero without raising
 			// anything.
 			if (instances.ContainsKey(instanceKey)) {
-				instance = (Tracker) instances[instanceKey];
+				instance = (Tracker) ((WeakReference) instances[instanceKey])?.Target;
 			}
 			if (instance == null) {
 				return 0;
@@ -285,6 +291,7 @@ namespace Fenrenex.SDK
 				CloseTracker(handle);
 				handle = 0;
 			}
+			instances.Remove(instanceKey);
 			if (createdDevice) {
 				// Also runs on a second call, so an owned device may be disposed more than once.
 				device.Dispose();
@@ -298,6 +305,7 @@ namespace Fenrenex.SDK
 				CloseTracker(handle);
 				handle = 0;
 			}
+			instances.Remove(instanceKey);
 			if (createdDevice) {
 				device.Dispose();
 			}
@@ -479,7 +487,7 @@ namespace Fenrenex.SDK
 					zones = new float[8];
 					total = 0;
 					if (handle != 0)
-						GetSpeedZones(handle, ref zones, ref total);
+						GetSpeedZones(handle, zones, ref total);
 					// Returns only the reported count, for example three zones give a length of
 					// three; when not open the array is empty.
 					array = new float[total];

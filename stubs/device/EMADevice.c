@@ -193,10 +193,10 @@ uint32_t SetSpeedZones(uint32_t handle, const float *zones, int32_t total)
 	return 0;
 }
 
-uint32_t GetSpeedZones(uint32_t handle, float **zones, int32_t *total)
+uint32_t GetSpeedZones(uint32_t handle, float *zones, int32_t *total)
 {
 	TRACKER(handle);
-	memcpy(*zones, o->speedZones, o->speedZoneCount * sizeof **zones);
+	memcpy(zones, o->speedZones, o->speedZoneCount * sizeof *zones);
 	*total = o->speedZoneCount;
 	return 0;
 }
