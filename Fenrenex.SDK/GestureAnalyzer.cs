@@ -121,11 +121,11 @@ namespace Fenrenex.SDK
 		/// </summary>
 		static UInt32 GestureCallback(GestureCommand	command, uint	instanceKey)
 		{
-			GestureAnalyzer modeChangeAnalyzer = null;
+			GestureAnalyzer gestureAnalyzer = null;
 			if (instances.ContainsKey(instanceKey))
-                modeChangeAnalyzer = (GestureAnalyzer)((WeakReference)instances[instanceKey])?.Target;
+                gestureAnalyzer = (GestureAnalyzer)((WeakReference)instances[instanceKey])?.Target;
 
-			if (modeChangeAnalyzer == null)
+			if (gestureAnalyzer == null)
 			{
 				return (uint)Error.Ok;
 			}
@@ -133,7 +133,7 @@ namespace Fenrenex.SDK
 			GestureEventArgs	e = new GestureEventArgs();
 			e.Gesture = command.Gesture;
 			e.Degree = command.Degree;
-			modeChangeAnalyzer.OnGesture(e);
+			gestureAnalyzer.OnGesture(e);
 			return (uint)Error.Ok;
 		}
 		#endregion
@@ -187,8 +187,7 @@ namespace Fenrenex.SDK
 				return (uint)Error.Ok;
 			}
 			TrackEventArgs	e = new TrackEventArgs();
-			DeviceData d = new DeviceData();
-			e.deviceData = d;
+			e.deviceData = new DeviceData();
 
 			e.deviceData.AccX = data.AccX;
 			e.deviceData.AccY = data.AccY;
