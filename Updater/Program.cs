@@ -30,7 +30,7 @@ namespace Updater
             catch (Exception e) { Console.WriteLine("Error: " + e.Message); return; }
 
             Console.ReadLine();
-            Process.Start(upd.LocalPath + $"\\LabLauncher.exe");
+            Process.Start(upd.LocalPath + "\\LabLauncher.exe");
             Console.WriteLine("StartLauncehr");
             Process.GetCurrentProcess().Close();
         }

@@ -38,8 +38,8 @@ namespace Updater
             }
 
             var fastZip = new FastZip();
-            fastZip.ExtractZip(LocalTempPath + $"\\FileLauncher.zip", LocalTempPath.Name, "");
-            File.Delete(LocalTempPath + $"\\FileLauncher.zip");
+            fastZip.ExtractZip(LocalTempPath + "\\FileLauncher.zip", LocalTempPath.Name, "");
+            File.Delete(LocalTempPath + "\\FileLauncher.zip");
         }
 
         public void CopyDirectory(DirectoryInfo source, DirectoryInfo destination)
