@@ -24,7 +24,7 @@ namespace Fenrenex.SDK
 		public event ScrollEventHandler Scroll;
 		public event TrackEventHandler Track;
 		/// <summary>
-		/// Copies the delegate before the test, so no handler is called on a null list.
+		/// Raises Scroll only when a handler is attached.
 		/// </summary>
 		protected virtual void OnScroll(ScrollEventArgs e)
 		{
@@ -118,8 +118,8 @@ namespace Fenrenex.SDK
 		/// <summary>
 		/// Held in instance fields so the delegates stay alive as long as the Tracker is.
 		/// </summary>
-		ScrollCallback callback = new ScrollCallback(ScrollDelegate);
-		TrackCallback trackcallback = new TrackCallback(TrackDelegate);
+		ScrollCallback scrollCallback = new ScrollCallback(ScrollDelegate);
+		TrackCallback trackCallback = new TrackCallback(TrackDelegate);
 		Device device = null;
 		/// <summary>
 		/// Only a device this object made is disposed by it; a caller's device is left alone.
@@ -161,7 +161,7 @@ namespace Fenrenex.SDK
 						key++;
 						instanceKey = key;
 						instances.Add(key, new WeakReference(this));
-						Error rc = SetScrollCallback(callback, key);
+						Error rc = SetScrollCallback(scrollCallback, key);
 						if (rc != Error.Success) {
 							// If either callback cannot be registered the tracker is closed and
 							// Opened becomes false; its key leaves the table on Dispose or finalize.
@@ -170,7 +170,7 @@ namespace Fenrenex.SDK
 						}
 						// Runs even after a failed scroll registration; with the handle then zero
 						// it returns NotOpen and closes nothing twice.
-						rc = SetTrackCallback(trackcallback, key);
+						rc = SetTrackCallback(trackCallback, key);
 						if (rc != Error.Success) {
 							CloseTracker(handle);
 							handle = 0;
@@ -224,12 +224,12 @@ namespace Fenrenex.SDK
 		private static uint ScrollDelegate(ScrollCommand command, uint instanceKey)
 		{
 			Tracker instance = null;
-			// An unknown key is ignored and still returns zero to the native caller.
+			// An unknown key is ignored and still returns Success to the native caller.
 			if (instances.ContainsKey(instanceKey)) {
 				instance = (Tracker) ((WeakReference) instances[instanceKey])?.Target;
 			}
 			if (instance == null) {
-				return 0;
+				return (uint)Error.Success;
 			}
 			ScrollEventArgs args = new ScrollEventArgs();
 			args.Direction = command.Direction;
@@ -241,7 +241,7 @@ namespace Fenrenex.SDK
 			args.Ray = command.Ray;
 			// Handlers run on the native polling thread, not the thread that made the Tracker.
 			instance.OnScroll(args);
-			return 0;
+			return (uint)Error.Success;
 		}
 
 		private delegate uint TrackCallback(
@@ -256,13 +256,13 @@ namespace Fenrenex.SDK
 		private static uint TrackDelegate(DeviceData data, uint instanceKey)
 		{
 			Tracker instance = null;
-			// Same lookup as the scroll path; an unknown key returns zero without raising
+			// Same lookup as the scroll path; an unknown key returns Success without raising
 			// anything.
 			if (instances.ContainsKey(instanceKey)) {
 				instance = (Tracker) ((WeakReference) instances[instanceKey])?.Target;
 			}
 			if (instance == null) {
-				return 0;
+				return (uint)Error.Success;
 			}
 			TrackEventArgs args = new TrackEventArgs(); 
 			args.deviceData = new DeviceData();
@@ -278,7 +278,7 @@ namespace Fenrenex.SDK
 			args.deviceData.Yaw = data.Yaw;
 			// Handlers run on the native thread that sends the sample.
 			instance.OnTrack(args);
-			return 0;
+			return (uint)Error.Success;
 		}
 
 		/// <summary>
