@@ -16,7 +16,7 @@ namespace Updater
             var request = (HttpWebRequest)WebRequest.Create(ServerUrl + "version.txt");
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             string lastVersion;
-            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var response = request.GetResponse())
             using (var stream = response.GetResponseStream())
             using (var reader = new StreamReader(stream))
                 lastVersion = reader.ReadToEnd();
